@@ -19,6 +19,8 @@ public sealed class UtilsTests
     [Fact]
     public void ConversionsGiveTheNumberOrZero()
     {
+        Assert.Equal(1m, Utils.Min(1m, 2m));
+        Assert.Equal(2m, Utils.Max(1m, 2m));
         Assert.Equal(42, Utils.ToInt("42"));
         Assert.Equal(2.5m, Utils.ToDecimal("2.5"));
         Assert.Equal(0, Utils.ToInt("none"));
