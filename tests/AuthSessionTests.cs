@@ -28,7 +28,7 @@ public sealed class AuthSessionTests : IDisposable
 
         Assert.True(session.IsLoggedIn());
         Assert.Equal("player", session.UserName());
-        Assert.True(Guid.TryParse(session.SessionKey(), out Guid key));
+        Assert.True(Guid.TryParse(session.SessionKey(), out _));
         Assert.Null(session.Ticket());
         Assert.Equal(1, loggedIn);
 

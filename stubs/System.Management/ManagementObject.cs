@@ -66,7 +66,7 @@ namespace System.Management
         /// <summary>
         /// The property's value.
         /// </summary>
-        public object Value { get; set; }
+        public object Value { get; }
     }
 
     /// <summary>
