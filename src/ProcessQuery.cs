@@ -42,6 +42,9 @@ public sealed class ProcessQuery
     [DllImport("kernel32.dll")]
     private static extern bool Process32Next([In] IntPtr hSnapshot, ref PROCESSENTRY32 lppe);
 
+    [DllImport("kernel32.dll")]
+    private static extern bool CloseHandle([In] IntPtr hObject);
+
     private static uint snapProcess = 2u;
 
     /// <summary>
@@ -160,9 +163,10 @@ public sealed class ProcessQuery
         var num = 0;
         // A negative id can never equal an unsigned entry id, so it finds no parent.
         var num2 = (long)i;
+        var intPtr = IntPtr.Zero;
         try
         {
-            var intPtr = CreateToolhelp32Snapshot(snapProcess, 0u);
+            intPtr = CreateToolhelp32Snapshot(snapProcess, 0u);
             if (intPtr == IntPtr.Zero)
             {
                 return null;
@@ -201,6 +205,10 @@ public sealed class ProcessQuery
         {
             return null;
         }
+        finally
+        {
+            CloseHandle(intPtr);
+        }
     }
 
     /// <summary>
@@ -211,9 +219,10 @@ public sealed class ProcessQuery
     {
         var num = 0;
         var num2 = (long)i;
+        var intPtr = IntPtr.Zero;
         try
         {
-            var intPtr = CreateToolhelp32Snapshot(snapProcess, 0u);
+            intPtr = CreateToolhelp32Snapshot(snapProcess, 0u);
             if (intPtr == IntPtr.Zero)
             {
                 return 0;
@@ -244,6 +253,10 @@ public sealed class ProcessQuery
         catch
         {
             return 0;
+        }
+        finally
+        {
+            CloseHandle(intPtr);
         }
     }
 }

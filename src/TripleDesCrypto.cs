@@ -36,7 +36,7 @@ public sealed class TripleDesCrypto
         tripleDes.Mode = CipherMode.ECB;
         tripleDes.Padding = PaddingMode.Zeros;
 
-        byte[] inputBytes = encoding.GetBytes(plainText);
+        byte[] inputBytes = System.Text.Encoding.UTF8.GetBytes(plainText);
 
         try
         {
@@ -97,7 +97,7 @@ public sealed class TripleDesCrypto
             tripleDes.Clear();
         }
 
-        // Return as ASCII string
-        return encoding.GetString(result);
+        // Return as UTF-8 string, without the zero padding
+        return System.Text.Encoding.UTF8.GetString(result).TrimEnd('\0');
     }
 }

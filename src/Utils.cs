@@ -158,14 +158,14 @@ public sealed class Utils
             key = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(EncodedStringTable.ResolveString(905009030), false);
             path = key.GetValue(null).ToString().ToLower().Replace("\"", string.Empty);
 
-            if (!path.EndsWith(EncodedStringTable.ResolveString(905008992)))
+            if (!path.EndsWith(EncodedStringTable.ResolveString(905008992)) && path.LastIndexOf(EncodedStringTable.ResolveString(905008990)) >= 0)
             {
                 path = path.Substring(0, path.LastIndexOf(EncodedStringTable.ResolveString(905008990)) + 4);
             }
         }
-        catch (Exception ex)
+        catch (Exception)
         {
-            path = ex.Message;
+            path = string.Empty;
         }
         finally
         {
@@ -246,7 +246,7 @@ public sealed class Utils
     /// <returns>MD5 hashed string.</returns>
     public static string ComputeMd5(string input)
     {
-        MD5 md5 = System.Security.Cryptography.MD5.Create();
+        using MD5 md5 = System.Security.Cryptography.MD5.Create();
         byte[] inputBytes = System.Text.Encoding.UTF8.GetBytes(input);
         byte[] hash = md5.ComputeHash(inputBytes);
         StringBuilder builder = new StringBuilder();

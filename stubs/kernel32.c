@@ -1,6 +1,7 @@
 /* Stand-in for the Windows Tool Help calls that ProcessQuery imports from kernel32.dll
- * (CreateToolhelp32Snapshot, Process32First, Process32Next), over Linux's /proc. The build
- * compiles it with cc as kernel32.dll.so, the file .NET looks for, off Windows only. */
+ * (CreateToolhelp32Snapshot, Process32First, Process32Next, and CloseHandle for the snapshot),
+ * over Linux's /proc. The build compiles it with cc as kernel32.dll.so, the file .NET looks for,
+ * off Windows only. */
 #include <dirent.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -109,4 +110,15 @@ int Process32First(void *hSnapshot, PROCESSENTRY32 *lppe)
 int Process32Next(void *hSnapshot, PROCESSENTRY32 *lppe)
 {
     return copy_next(hSnapshot, lppe);
+}
+
+int CloseHandle(void *hObject)
+{
+    Snapshot *snapshot = hObject;
+    if (snapshot == NULL) {
+        return 0;
+    }
+    free(snapshot->entries);
+    free(snapshot);
+    return 1;
 }

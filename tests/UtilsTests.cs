@@ -13,6 +13,7 @@ public sealed class UtilsTests
 
         Assert.NotEqual("16 bytes of text", cipher);
         Assert.Equal("16 bytes of text", TripleDesCrypto.Decrypt(cipher, key));
+        Assert.Equal("Grüße", TripleDesCrypto.Decrypt(TripleDesCrypto.Encrypt("Grüße", key), key));
         Assert.ThrowsAny<Exception>(() => TripleDesCrypto.Encrypt("text", "short"));
     }
 
