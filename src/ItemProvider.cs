@@ -10,7 +10,7 @@ public sealed class ItemProvider
     /// Returns the items of Items.txt, one a line, their two fields split by a tab.
     /// </summary>
     /// <returns>The items.</returns>
-    public List<ProviderItem> aja()
+    public List<ProviderItem> GetItems()
     {
         List<ProviderItem> items = new List<ProviderItem>();
 
@@ -22,8 +22,8 @@ public sealed class ItemProvider
             {
                 string[] fields = line.Split('\t');
                 ProviderItem item = new ProviderItem();
-                item.aey = fields[0];
-                item.aez = fields[1];
+                item.width = fields[0];
+                item.height = fields[1];
                 items.Add(item);
             }
         }

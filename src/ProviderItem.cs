@@ -6,10 +6,10 @@ public sealed class ProviderItem
     /// <summary>
     /// Width.
     /// </summary>
-    public string aey;
+    public string width;
 
     /// <summary>
     /// Height.
     /// </summary>
-    public string aez;
+    public string height;
 }

@@ -221,9 +221,9 @@ public sealed class Utils
         List<String> entries = new List<string>();
         ItemProvider provider = new ItemProvider();
 
-        foreach (ProviderItem item in provider.aja())
+        foreach (ProviderItem item in provider.GetItems())
         {
-            string entry = string.Format(EncodedStringTable.ResolveString(905017952), item.aey, item.aez);
+            string entry = string.Format(EncodedStringTable.ResolveString(905017952), item.width, item.height);
             entries.Add(entry);
         }
 
