@@ -48,14 +48,14 @@ public sealed class ProcessQuery
     private static uint snapProcess = 2u;
 
     /// <summary>
-    /// The i argument is the child's process id. Every public getter reports on that process's
-    /// parent.
+    /// The processId argument is the child's process id. Every public getter reports on that
+    /// process's parent.
     /// </summary>
-    public static string GetProcessName(int i)
+    public static string GetProcessName(int processId)
     {
         try
         {
-            var process = GetParentProcess(i);
+            var process = GetParentProcess(processId);
             if (process != null)
             {
                 return process.ProcessName;
@@ -69,11 +69,11 @@ public sealed class ProcessQuery
         }
     }
 
-    public static int GetProcessId(int i)
+    public static int GetProcessId(int processId)
     {
         try
         {
-            var process = GetParentProcess(i);
+            var process = GetParentProcess(processId);
             if (process != null)
             {
                 return process.Id;
@@ -87,11 +87,11 @@ public sealed class ProcessQuery
         }
     }
 
-    public static string GetExecutablePath(int i)
+    public static string GetExecutablePath(int processId)
     {
         try
         {
-            var process = GetParentProcess(i);
+            var process = GetParentProcess(processId);
             if (process != null)
             {
                 // MainModule throws when the parent cannot be opened for reading. The catch then
@@ -107,11 +107,11 @@ public sealed class ProcessQuery
         }
     }
 
-    public static string GetExecutableName(int i)
+    public static string GetExecutableName(int processId)
     {
         try
         {
-            var process = GetParentProcess(i);
+            var process = GetParentProcess(processId);
             if (process != null)
             {
                 if (process.MainModule != null && process.MainModule.FileName != null)
@@ -128,11 +128,11 @@ public sealed class ProcessQuery
         }
     }
 
-    public static string GetExecutableDirectory(int i)
+    public static string GetExecutableDirectory(int processId)
     {
         try
         {
-            var process = GetParentProcess(i);
+            var process = GetParentProcess(processId);
             // Failure to read the module path gives empty text here rather than falling through to
             // the last return.
             try
@@ -158,45 +158,44 @@ public sealed class ProcessQuery
         }
     }
 
-    private static Process GetParentProcess(int i)
+    private static Process GetParentProcess(int processId)
     {
-        var num = 0;
-        // A negative id can never equal an unsigned entry id, so it finds no parent.
-        var num2 = (long)i;
-        var intPtr = IntPtr.Zero;
+        var parentId = 0;
+        var snapshot = IntPtr.Zero;
         try
         {
-            intPtr = CreateToolhelp32Snapshot(snapProcess, 0u);
-            if (intPtr == IntPtr.Zero)
+            snapshot = CreateToolhelp32Snapshot(snapProcess, 0u);
+            if (snapshot == IntPtr.Zero)
             {
                 return null;
             }
 
-            var pptep = new PROCESSENTRY32();
+            var entry = new PROCESSENTRY32();
             // The snapshot API requires dwSize to be filled in before the first call, so it must
             // match the marshalled size of this struct.
-            pptep.dwSize = (uint)Marshal.SizeOf(typeof(PROCESSENTRY32));
-            if (!Process32First(intPtr, ref pptep))
+            entry.dwSize = (uint)Marshal.SizeOf(typeof(PROCESSENTRY32));
+            if (!Process32First(snapshot, ref entry))
             {
                 return null;
             }
 
             // Scanning stops at the first entry whose id matches and whose parent id is nonzero.
-            // If no entry matches, num stays 0 and null is returned.
+            // If no entry matches, parentId stays 0 and null is returned.
             do
             {
-                if (num2 == pptep.th32ProcessID)
+                // A negative id can never equal an unsigned entry id, so it finds no parent.
+                if (processId == entry.th32ProcessID)
                 {
-                    num = (int)pptep.th32ParentProcessID;
+                    parentId = (int)entry.th32ParentProcessID;
                 }
             }
-            while (num == 0 && Process32Next(intPtr, ref pptep));
+            while (parentId == 0 && Process32Next(snapshot, ref entry));
 
-            if (num > 0)
+            if (parentId > 0)
             {
                 // The parent may already have exited. GetProcessById then throws, and the catch
                 // below turns that into null.
-                return Process.GetProcessById(num);
+                return Process.GetProcessById(parentId);
             }
 
             return null;
@@ -207,7 +206,7 @@ public sealed class ProcessQuery
         }
         finally
         {
-            CloseHandle(intPtr);
+            CloseHandle(snapshot);
         }
     }
 
@@ -215,38 +214,37 @@ public sealed class ProcessQuery
     /// This performs the same scan as GetParentProcess but returns only the id, without opening the
     /// parent.
     /// </summary>
-    private static int GetParentProcessID(int i)
+    private static int GetParentProcessID(int processId)
     {
-        var num = 0;
-        var num2 = (long)i;
-        var intPtr = IntPtr.Zero;
+        var parentId = 0;
+        var snapshot = IntPtr.Zero;
         try
         {
-            intPtr = CreateToolhelp32Snapshot(snapProcess, 0u);
-            if (intPtr == IntPtr.Zero)
+            snapshot = CreateToolhelp32Snapshot(snapProcess, 0u);
+            if (snapshot == IntPtr.Zero)
             {
                 return 0;
             }
 
-            var pptep = new PROCESSENTRY32();
-            pptep.dwSize = (uint)Marshal.SizeOf(typeof(PROCESSENTRY32));
-            if (!Process32First(intPtr, ref pptep))
+            var entry = new PROCESSENTRY32();
+            entry.dwSize = (uint)Marshal.SizeOf(typeof(PROCESSENTRY32));
+            if (!Process32First(snapshot, ref entry))
             {
                 return 0;
             }
 
             do
             {
-                if (num2 == pptep.th32ProcessID)
+                if (processId == entry.th32ProcessID)
                 {
-                    num = (int)pptep.th32ParentProcessID;
+                    parentId = (int)entry.th32ParentProcessID;
                 }
             }
-            while (num == 0 && Process32Next(intPtr, ref pptep));
+            while (parentId == 0 && Process32Next(snapshot, ref entry));
 
-            if (num > 0)
+            if (parentId > 0)
             {
-                return num;
+                return parentId;
             }
             return 0;
         }
@@ -256,7 +254,7 @@ public sealed class ProcessQuery
         }
         finally
         {
-            CloseHandle(intPtr);
+            CloseHandle(snapshot);
         }
     }
 }
