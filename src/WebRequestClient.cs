@@ -11,7 +11,7 @@ using System.Collections.Specialized;
 [System.Reflection.DefaultMember("Item")]
 public sealed class WebRequestClient
 {
-    public delegate void ProgressHandler(string p0, int p1);
+    public delegate void ProgressHandler(string url, int received);
 
     /// <summary>
     /// 源地址
