@@ -8,7 +8,6 @@ using System.Collections.Specialized;
 /// <summary>
 /// httpPost操作管理
 /// </summary>
-[System.Reflection.DefaultMember("Item")]
 public sealed class WebRequestClient
 {
     public delegate void ProgressHandler(string url, int received);
